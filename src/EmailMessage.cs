@@ -122,7 +122,7 @@ namespace QuariNor
                         foreach (var attachmentSender in attachments.resource)
                         {
                             using (var attachment =
-                                   new DisposableCom<Attachment>((Attachment)attachmentSender, "attachment"))
+                                   new DisposableCom<Microsoft.Office.Interop.Outlook.Attachment>((Microsoft.Office.Interop.Outlook.Attachment)attachmentSender, "attachment"))
                             {
                                 var tempFile = Path.Combine(Path.GetTempPath(),
                                     "lorlerix_" + Guid.NewGuid().ToString());

@@ -1,0 +1,10 @@
+namespace QuariNor
+{
+    /// <summary>
+    /// Asks for an API key for one category model.
+    /// </summary>
+    public class ConnectRequest
+    {
+        public string categoryModelId { get; set; }
+    }
+}

@@ -1,0 +1,61 @@
+using log4net;
+using Newtonsoft.Json;
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace QuariNor
+{
+    /// <summary>
+    /// Tells the service that a message is finished.
+    /// </summary>
+    public class MarkMessageFinishedBackGroundTask
+    {
+        private static readonly ILog LOGGER = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        private LorlerixSetting lorlerixSettings;
+        private HttpClient httpClient;
+
+        public MarkMessageFinishedBackGroundTask(LorlerixSetting lorlerixSettings, HttpClient httpClient)
+        {
+            this.lorlerixSettings = lorlerixSettings;
+            this.httpClient = httpClient;
+        }
+
+        public async Task<HttpStatusCode> RunAsync(EmailMessage emailMessage)
+        {
+            // Resolves against the "api/" base to ".../api/finishMessage".
+            Uri uri = new Uri(lorlerixSettings.topicModelBaseUri(), "finishMessage");
+
+            using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, uri))
+            {
+                LOGGER.Debug("finishMessage async...");
+
+                request.Headers.Add("Authorization", "Bearer " + lorlerixSettings.apiToken);
+                request.Content = new StringContent(JsonConvert.SerializeObject(emailMessage), Encoding.UTF8, "application/json");
+
+                using (HttpResponseMessage response = await httpClient.SendAsync(request))
+                {
+                    if (response.IsSuccessStatusCode)
+                    {
+                        return response.StatusCode;
+                    }
+                    else if (response.StatusCode.Equals(HttpStatusCode.NotFound))
+                    {
+                        throw new Exception("Bitte Verbindung zu Server prüfen.");
+                    }
+                    else if (response.StatusCode.Equals(HttpStatusCode.Unauthorized))
+                    {
+                        throw new Exception("Bitte Api-Key prüfen, Authentifizierung nicht erfolgreich.");
+                    }
+
+                    string content = await response.Content.ReadAsStringAsync();
+                    throw new Exception("Fehler " + response.StatusCode + ", Fehlermeldung: " + content);
+                }
+            }
+        }
+    }
+}
