@@ -572,6 +572,7 @@ namespace QuariNor
                             lorlerixSetting.accountName = accountNameLabel.Text;
                             lorlerixSetting.apiToken = apiKey.access_token;
                             lorlerixSetting.categoryModelId = selectedCategoryModel.categoryModelId;
+                            lorlerixSetting.searchIsActivated = true;
                             lorlerixSetting.routingIsActivated = routingIsActivated.Checked;
                             lorlerixSetting.finishMessageDirectory = finishMessageDirectory.Checked;
                             lorlerixSettingsPersister.saveLorlerixSetting(lorlerixSetting);

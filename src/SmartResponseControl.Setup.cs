@@ -26,6 +26,8 @@ namespace QuariNor
                 + ColorTranslator.ToHtml(outlookTheme.backgroundColor) + "; }</style>";
 
             InitializeComponent();
+            // adjustPositions and distance scale by CurrentAutoScaleDimensions / 96, a DPI ratio.
+            this.AutoScaleMode = AutoScaleMode.Dpi;
             initializeClassificationControls();
             applyTheme();
 
@@ -70,14 +72,14 @@ namespace QuariNor
             this.classItemsLabel = new Label();
             this.classItemsLabel.AutoSize = true;
             this.classItemsLabel.Font = new Font("Microsoft Sans Serif", 9F, FontStyle.Regular);
-            this.classItemsLabel.Location = new Point(8, 25);
+            this.classItemsLabel.Location = new Point(8, 27);
             this.classItemsLabel.Name = "classItemsLabel";
             this.classItemsLabel.Text = "Thema:";
 
             this.classItems = new ColoredComboBox();
             this.classItems.DropDownStyle = ComboBoxStyle.DropDownList;
             this.classItems.Font = new Font("Microsoft Sans Serif", 9F, FontStyle.Regular);
-            this.classItems.Location = new Point(8, 40);
+            this.classItems.Location = new Point(8, 41);
             this.classItems.Name = "classItems";
             this.classItems.Size = new Size(230, 23);
 

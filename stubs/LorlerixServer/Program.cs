@@ -188,7 +188,7 @@ JsonObject proposals(HttpRequest request, JsonNode message, string languageIso, 
         }
 
     string salutation = metadata(message, "salutation")
-        ?? localized(catalog["salutations"], languageIso).Replace("{name}", senderName.Length > 0 ? senderName : localized(catalog["anonymous"], languageIso));
+        ?? (senderName.Length > 0 ? localized(catalog["salutations"], languageIso).Replace("{name}", senderName) : localized(catalog["anonymous"], languageIso));
     var smartResponses = new JsonArray();
     foreach (JsonNode proposal in topic["proposals"].AsArray())
     {
