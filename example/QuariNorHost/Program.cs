@@ -88,6 +88,12 @@ namespace QuariNorHost
 
             var reply = new Button { Text = "Antworten", Dock = DockStyle.Top, Height = 30 };
             reply.Click += (sender, e) => (explorer.Selection.Count == 1 ? explorer.Selection[1] as MailItem : null)?.Reply().Display();
+            var delete = new Button { Text = "Löschen", Dock = DockStyle.Top, Height = 30 };
+            delete.Click += (sender, e) =>
+            {
+                foreach (MailItem mail in explorer.Selection.Cast<object>().OfType<MailItem>().ToList())
+                    mail.Delete();
+            };
 
             foreach (Store store in outlook.Session.Stores)
                 addFolders(store.GetRootFolder(), "");
@@ -117,6 +123,7 @@ namespace QuariNorHost
 
             var list = new Panel { Dock = DockStyle.Fill };
             list.Controls.Add(mails);
+            list.Controls.Add(delete);
             list.Controls.Add(reply);
             list.Controls.Add(folders);
             Controls.Add(list);
@@ -185,7 +192,7 @@ namespace QuariNorHost
             var mail = (MailItem)inspector.CurrentItem;
             Text = "Nachricht - " + mail.Subject;
             Size = new Size(800, 600);
-            var header = new Label { Dock = DockStyle.Top, Height = 80, Padding = new Padding(6) };
+            var header = new Label { Dock = DockStyle.Top, Height = 100, Padding = new Padding(6) };
             // Mono's WebBrowser renders nothing on Debian, so the body is shown as its HTML.
             var body = new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Name = "body" };
             string shown = null;

@@ -179,13 +179,11 @@ JsonObject proposals(HttpRequest request, JsonNode message, string languageIso, 
             values.Add(field(id, found.Groups[1].Value));
     }
     // Values the client sends, such as edited fields or a chosen salutation, replace the ones found here.
-    foreach (JsonNode sent in message?["metadataFields"]?.AsArray() ?? new JsonArray())
-        if ((string)sent["metadataType"] == "String")
-        {
-            foreach (JsonNode old in values.Where(value => (string)value["metadataFieldId"] == (string)sent["metadataFieldId"]).ToList())
-                values.Remove(old);
-            values.Add(field((string)sent["metadataFieldId"], (string)sent["metadataValue"]));
-        }
+    var sentFields = (message?["metadataFields"]?.AsArray() ?? new JsonArray()).Where(sent => (string)sent["metadataType"] == "String").ToList();
+    foreach (JsonNode old in values.Where(value => sentFields.Any(sent => (string)sent["metadataFieldId"] == (string)value["metadataFieldId"])).ToList())
+        values.Remove(old);
+    foreach (JsonNode sent in sentFields)
+        values.Add(field((string)sent["metadataFieldId"], (string)sent["metadataValue"]));
 
     string salutation = metadata(message, "salutation")
         ?? (senderName.Length > 0 ? localized(catalog["salutations"], languageIso).Replace("{name}", senderName) : localized(catalog["anonymous"], languageIso));

@@ -509,6 +509,14 @@ namespace Microsoft.Office.Interop.Outlook
                 + "\r\nContent-Type: text/html\r\n\r\n" + HTMLBody);
         }
 
+        /// <summary>
+        /// Moves the mail to its store's Deleted Items folder.
+        /// </summary>
+        public void Delete()
+        {
+            Move(((Folder)parent).Store.GetDefaultFolder(OlDefaultFolders.olFolderDeletedItems));
+        }
+
         public object Move(MAPIFolder DestFldr)
         {
             (parent as Folder)?.Items.remove(this);
