@@ -26,6 +26,7 @@ namespace QuariNor.Tests
     {
         private readonly Process process;
         private readonly List<string> lines = new List<string>();
+        private int firstLine;
 
         public StandInServer()
         {
@@ -53,9 +54,17 @@ namespace QuariNor.Tests
 
         public string BaseUrl { get; }
 
+        /// <summary>
+        /// Whether a line logged since the last Forget holds the fragment.
+        /// </summary>
         public bool Saw(string fragment)
         {
-            lock (lines) return lines.Any(line => line.Contains(fragment));
+            lock (lines) return lines.Skip(firstLine).Any(line => line.Contains(fragment));
+        }
+
+        public void Forget()
+        {
+            lock (lines) firstLine = lines.Count;
         }
 
         /// <summary>
@@ -110,6 +119,7 @@ namespace QuariNor.Tests
                 + "\",\"categoryModelId\":\"kundenservice\",\"apiToken\":\"" + server.ApiKey("kundenservice")
                 + "\",\"searchIsActivated\":true,\"routingIsActivated\":true,\"finishMessageButton\":true}]}";
             Settings.Default.Save();
+            server.Forget();
 
             var harness = new Harness { Outlook = QuariNorHost.Program.SampleSession() };
             harness.Inbox = harness.Outlook.ActiveExplorer().CurrentFolder;
