@@ -30,10 +30,7 @@ namespace QuariNor.Tests
 
         public StandInServer()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort();
             BaseUrl = "http://localhost:" + port + "/";
 
             string root = AppDomain.CurrentDomain.BaseDirectory;
@@ -53,6 +50,15 @@ namespace QuariNor.Tests
         }
 
         public string BaseUrl { get; }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
 
         /// <summary>
         /// Whether a line logged since the last Forget holds the fragment.
@@ -179,6 +185,19 @@ namespace QuariNor.Tests
                 Thread.Sleep(10);
             }
             Assert.True(done(), "Timed out waiting for " + what);
+        }
+
+        /// <summary>
+        /// Runs the message loop for a while, for what must not happen.
+        /// </summary>
+        public static void Idle(int milliseconds = 500)
+        {
+            var watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < milliseconds)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                Thread.Sleep(10);
+            }
         }
 
         /// <summary>

@@ -176,9 +176,10 @@ namespace QuariNor.Tests
                 return true;
             });
             harness.Action("Anrede und Sprache").PerformClick();
-            Harness.Pump(() => server.Saw("language=EN salutation=Lieber Max,") && harness.Find<ComboBox>("classItems").Visible, "the new proposals");
+            Harness.Pump(() => (harness.Find<ComboBox>("smartResponseItems").SelectedItem as SmartResponse)?.salutation == "Lieber Max,", "the new proposals");
 
             SmartResponse shown = (SmartResponse)harness.Find<ComboBox>("smartResponseItems").SelectedItem;
+            Assert.True(server.Saw("language messageId=<order-1@kunde.example> language=EN salutation=Lieber Max,"));
             Assert.StartsWith("Lieber Max,<br><br>Your order {orderNumber}", shown.smartResponse);
         }
 
@@ -227,9 +228,10 @@ namespace QuariNor.Tests
             Harness.Pump(() => harness.Ribbon.getMenuIsEnabled(null), "the draft's proposals");
 
             harness.Ribbon.changeLanguageEventContext(new RibbonControl("languageEN", "EN"));
-            Harness.Pump(() => harness.Ribbon.getLanguage(null) == "Englisch", "the English proposals");
+            Harness.Pump(() => harness.Ribbon.getMenuIsEnabled(null), "the English proposals");
 
             Assert.True(server.Saw("language messageId=<invoice-1@firma.example> language=EN"));
+            Assert.Equal("Englisch", harness.Ribbon.getLanguage(null));
             Assert.Equal("Dear Sir or Madam,", harness.Ribbon.getSalutation(null));
         }
 
