@@ -1,10 +1,5 @@
-using log4net;
-using Newtonsoft.Json;
-using System;
 using System.Net;
 using System.Net.Http;
-using System.Reflection;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace QuariNor
@@ -14,8 +9,6 @@ namespace QuariNor
     /// </summary>
     public class DeleteSmartResponseProposalBackgroundTask
     {
-        private static readonly ILog LOGGER = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-
         private LorlerixSetting lorlerixSettings;
         private HttpClient httpClient;
 
@@ -25,37 +18,9 @@ namespace QuariNor
             this.httpClient = httpClient;
         }
 
-        public async Task<HttpStatusCode> RunAsync(EmailMessage emailMessage)
+        public Task<HttpStatusCode> RunAsync(EmailMessage emailMessage)
         {
-            // Resolves against the "api/" base to ".../api/deleteSmartResponseProposal".
-            Uri uri = new Uri(lorlerixSettings.topicModelBaseUri(), "deleteSmartResponseProposal");
-
-            using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, uri))
-            {
-                LOGGER.Debug("deleteSmartResponseProposal async...");
-
-                request.Headers.Add("Authorization", "Bearer " + lorlerixSettings.apiToken);
-                request.Content = new StringContent(JsonConvert.SerializeObject(emailMessage), Encoding.UTF8, "application/json");
-
-                using (HttpResponseMessage response = await httpClient.SendAsync(request))
-                {
-                    if (response.IsSuccessStatusCode)
-                    {
-                        return response.StatusCode;
-                    }
-                    else if (response.StatusCode.Equals(HttpStatusCode.NotFound))
-                    {
-                        throw new Exception("Bitte Verbindung zu Server prüfen.");
-                    }
-                    else if (response.StatusCode.Equals(HttpStatusCode.Unauthorized))
-                    {
-                        throw new Exception("Bitte Api-Key prüfen, Authentifizierung nicht erfolgreich.");
-                    }
-
-                    string content = await response.Content.ReadAsStringAsync();
-                    throw new Exception("Fehler " + response.StatusCode + ", Fehlermeldung: " + content);
-                }
-            }
+            return new MarkMessageFinishedBackGroundTask(lorlerixSettings, httpClient).postAsync("deleteSmartResponseProposal", emailMessage);
         }
     }
 }

@@ -41,7 +41,10 @@ namespace QuariNor
             return postAsync("draftSmartResponseProposals", emailMessage);
         }
 
-        private async Task<SmartResponseProposals> postAsync(string path, object command)
+        /// <summary>
+        /// Posts the command to the path below "api/" and reads the proposals the service answers.
+        /// </summary>
+        internal async Task<SmartResponseProposals> postAsync(string path, object command)
         {
             // Resolves against the "api/" base, e.g. to ".../api/smartResponseProposals".
             Uri uri = new Uri(lorlerixSettings.topicModelBaseUri(), path);

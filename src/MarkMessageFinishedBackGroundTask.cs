@@ -25,14 +25,21 @@ namespace QuariNor
             this.httpClient = httpClient;
         }
 
-        public async Task<HttpStatusCode> RunAsync(EmailMessage emailMessage)
+        public Task<HttpStatusCode> RunAsync(EmailMessage emailMessage)
         {
-            // Resolves against the "api/" base to ".../api/finishMessage".
-            Uri uri = new Uri(lorlerixSettings.topicModelBaseUri(), "finishMessage");
+            return postAsync("finishMessage", emailMessage);
+        }
+
+        /// <summary>
+        /// Posts the message to the path below "api/"; only success statuses come back.
+        /// </summary>
+        internal async Task<HttpStatusCode> postAsync(string path, EmailMessage emailMessage)
+        {
+            Uri uri = new Uri(lorlerixSettings.topicModelBaseUri(), path);
 
             using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, uri))
             {
-                LOGGER.Debug("finishMessage async...");
+                LOGGER.Debug(path + " async...");
 
                 request.Headers.Add("Authorization", "Bearer " + lorlerixSettings.apiToken);
                 request.Content = new StringContent(JsonConvert.SerializeObject(emailMessage), Encoding.UTF8, "application/json");

@@ -1,10 +1,4 @@
-using log4net;
-using Newtonsoft.Json;
-using System;
-using System.Net;
 using System.Net.Http;
-using System.Reflection;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace QuariNor
@@ -14,8 +8,6 @@ namespace QuariNor
     /// </summary>
     public class UserActionBackgroundTask
     {
-        private static readonly ILog LOGGER = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-
         private LorlerixSetting lorlerixSettings;
         private HttpClient httpClient;
 
@@ -25,37 +17,9 @@ namespace QuariNor
             this.httpClient = httpClient;
         }
 
-        public async Task<SmartResponseProposals> RunAsync(UserActionCommand userActionCommand)
+        public Task<SmartResponseProposals> RunAsync(UserActionCommand userActionCommand)
         {
-            // Resolves against the "api/" base to ".../api/userAction".
-            Uri uri = new Uri(lorlerixSettings.topicModelBaseUri(), "userAction");
-
-            using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, uri))
-            {
-                LOGGER.Info("UserAction command async...");
-
-                request.Headers.Add("Authorization", "Bearer " + lorlerixSettings.apiToken);
-                request.Content = new StringContent(JsonConvert.SerializeObject(userActionCommand), Encoding.UTF8, "application/json");
-
-                using (HttpResponseMessage response = await httpClient.SendAsync(request))
-                {
-                    if (response.IsSuccessStatusCode)
-                    {
-                        return await response.Content.ReadAsAsync<SmartResponseProposals>();
-                    }
-                    else if (response.StatusCode.Equals(HttpStatusCode.NotFound))
-                    {
-                        throw new Exception("Please check URL in Lorlerix settings.");
-                    }
-                    else if (response.StatusCode.Equals(HttpStatusCode.Unauthorized))
-                    {
-                        throw new Exception("Authentification failed, please check Api-Key in Lorlerix settings.");
-                    }
-
-                    string content = await response.Content.ReadAsStringAsync();
-                    throw new Exception("Error:" + response.StatusCode + ", Error message: " + content);
-                }
-            }
+            return new FetchSmartResponseBackgroundTask(lorlerixSettings, httpClient).postAsync("userAction", userActionCommand);
         }
     }
 }
