@@ -2,7 +2,7 @@
 // every path the add-in calls from the request it gets: it classifies a mail by the keywords of
 // topics.json, fills that topic's proposals and fields from the mail, and signs tokens and API keys
 // with a fixed secret, so keys stay valid after a restart. Each call is logged to stdout.
-// Start: dotnet run --project stubs/LorlerixServer [port]   (default 8787, bound to 127.0.0.1)
+// Start: dotnet run --project stubs/LorlerixServer -- [port]   (default 8787, bound to 127.0.0.1)
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;

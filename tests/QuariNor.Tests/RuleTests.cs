@@ -145,7 +145,7 @@ namespace QuariNor.Tests
             harness.Find<Button>("createSmartResponseButton").PerformClick();
             Harness.Pump(() => asked.Count > 0, "the input dialog");
 
-            Assert.Equal(new[] { "orderNumber", "deliveryDate", "product_selected" }, asked.ToArray());
+            Assert.Equal(new[] { "orderNumber", "deliveryDate", "product_selected", "shippingMethod_selected" }, asked.ToArray());
             Assert.Null(harness.Draft);
             Assert.False(server.Saw("consumeSmartResponse"));
         }
