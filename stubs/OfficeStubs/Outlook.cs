@@ -87,7 +87,7 @@ namespace Microsoft.Office.Interop.Outlook
             bool byAddressOnly = !Filter.Contains("fromname");
 
             var folders = Session.Stores.Cast<Store>().SelectMany(store => store.allFolders())
-                .Where(folder => SearchSubFolders ? folder.FolderPath.StartsWith(scope) : folder.FolderPath == scope);
+                .Where(folder => folder.FolderPath == scope || (SearchSubFolders && folder.FolderPath.StartsWith(scope + @"\")));
             int count = folders.SelectMany(folder => folder.Items.Cast<MailItem>()).Count(mail =>
                 string.Equals(mail.senderAddress(), value, StringComparison.OrdinalIgnoreCase)
                 || (!byAddressOnly && mail.Sender != null && mail.Sender.Name == value)
