@@ -157,6 +157,15 @@ namespace QuariNor.Tests
             Pump(() => Find<ComboBox>("classItems").Visible, "the pane to show the proposals");
         }
 
+        /// <summary>
+        /// Opens a reply to the mail and waits until the Compose ribbon has loaded its proposals.
+        /// </summary>
+        public void OpenReply(string subjectStart)
+        {
+            Mail(subjectStart).Reply().Display();
+            Pump(() => Ribbon.getMenuIsEnabled(null), "the draft's proposals");
+        }
+
         public T Find<T>(string name) where T : System.Windows.Forms.Control =>
             (T)Pane.Controls.Find(name, true).First();
 

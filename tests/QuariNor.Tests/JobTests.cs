@@ -208,8 +208,7 @@ namespace QuariNor.Tests
         public void ComposeRibbon_LoadsProposalsForTheDraftAndInsertsTheChosenOne()
         {
             var harness = Harness.Start(server);
-            harness.Mail("Rechnung fehlt").Reply().Display();
-            Harness.Pump(() => harness.Ribbon.getMenuIsEnabled(null), "the draft's proposals");
+            harness.OpenReply("Rechnung fehlt");
 
             string menu = harness.Ribbon.getSmartResponseMenu(null);
             harness.Ribbon.useSmartResponse(new RibbonControl("idp-standard", "t-standard___p-standard"));
@@ -224,8 +223,7 @@ namespace QuariNor.Tests
         public void ComposeRibbon_ChangesTheProposalLanguage()
         {
             var harness = Harness.Start(server);
-            harness.Mail("Rechnung fehlt").Reply().Display();
-            Harness.Pump(() => harness.Ribbon.getMenuIsEnabled(null), "the draft's proposals");
+            harness.OpenReply("Rechnung fehlt");
 
             harness.Ribbon.changeLanguageEventContext(new RibbonControl("languageEN", "EN"));
             Harness.Pump(() => harness.Ribbon.getMenuIsEnabled(null), "the English proposals");
@@ -239,8 +237,7 @@ namespace QuariNor.Tests
         public void ComposeRibbon_SalutationGoesOnTopAndALaterResponseBelowIt()
         {
             var harness = Harness.Start(server);
-            harness.Mail("Rechnung fehlt").Reply().Display();
-            Harness.Pump(() => harness.Ribbon.getMenuIsEnabled(null), "the draft's proposals");
+            harness.OpenReply("Rechnung fehlt");
 
             harness.Ribbon.useSalutation(new RibbonControl("salutationButton"));
             harness.Ribbon.useSmartResponse(new RibbonControl("idp-standard", "t-standard___p-standard"));

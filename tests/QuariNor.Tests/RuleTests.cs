@@ -207,8 +207,7 @@ namespace QuariNor.Tests
         public void ComposeRibbon_IgnoresATagThatDoesNotSplitInTwo_AndStaysEmptyForAnUnlinkedMailbox()
         {
             var harness = Harness.Start(server);
-            harness.Mail("Rechnung fehlt").Reply().Display();
-            Harness.Pump(() => harness.Ribbon.getMenuIsEnabled(null), "the draft's proposals");
+            harness.OpenReply("Rechnung fehlt");
 
             harness.Ribbon.useSmartResponse(new RibbonControl("idx", "t-standard___p___standard"));
             Harness.Idle();
