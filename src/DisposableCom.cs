@@ -16,19 +16,23 @@ namespace QuariNor
 
         private string name;
 
+        private bool released;
+
         public DisposableCom(T mailItem, string name)
         {
             resource = mailItem;
             this.name = name;
         }
 
+        /// <summary>
+        /// Releases this wrapper's reference to a COM object once; a second call does nothing.
+        /// </summary>
         public void Dispose()
         {
-            if (resource != null)
+            if (resource != null && !released && Marshal.IsComObject(resource))
             {
-                // Only checks whether the resource is a COM object; the result is not used and no
-                // reference is released.
-                Marshal.IsComObject(resource);
+                Marshal.ReleaseComObject(resource);
+                released = true;
             }
         }
     }

@@ -99,11 +99,11 @@ namespace QuariNor
                 }
 
                 var inReplyToUrl = "http://schemas.microsoft.com/mapi/proptag/0x1042001F";
-                string inReplyToMessageId = mailItem.PropertyAccessor.GetProperty(inReplyToUrl);
+                string inReplyToMessageId = getOptionalProperty(mailItem, inReplyToUrl);
                 emailMessage.inReplyToMimeId = inReplyToMessageId;
 
                 var smtpEmailUrl = "http://schemas.microsoft.com/mapi/proptag/0x0050001E";
-                string smtpEmail = mailItem.PropertyAccessor.GetProperty(smtpEmailUrl);
+                string smtpEmail = getOptionalProperty(mailItem, smtpEmailUrl);
 
                 // Only a value containing '@' replaces the sender built above, so non-SMTP values
                 // are ignored.
@@ -177,6 +177,22 @@ namespace QuariNor
             catch (Exception)
             {
                 return "";
+            }
+        }
+
+        /// <summary>
+        /// Outlook raises an error for a property the item does not have, such as the reply id of a
+        /// mail that answers nothing; that reads as null here.
+        /// </summary>
+        public static string getOptionalProperty(MailItem mailItem, string propertyUrl)
+        {
+            try
+            {
+                return mailItem.PropertyAccessor.GetProperty(propertyUrl);
+            }
+            catch (Exception)
+            {
+                return null;
             }
         }
 

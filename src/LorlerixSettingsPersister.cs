@@ -62,10 +62,9 @@ namespace QuariNor
         /// </summary>
         internal LorlerixSetting loadLorlerixSettings(MAPIFolder currentFolder)
         {
-            LOGGER.Debug("Load account for folder " + currentFolder.Name + ", Store: " + currentFolder.Store.DisplayName + ", path: " + currentFolder.FolderPath);
-
             using (DisposableCom<Store> store = new DisposableCom<Store>(currentFolder.Store, "store"))
             {
+                LOGGER.Debug("Load account for folder " + currentFolder.Name + ", Store: " + store.resource.DisplayName + ", path: " + currentFolder.FolderPath);
                 LOGGER.Debug("Store type: " + store.resource.ExchangeStoreType + " for store " + store.resource.DisplayName);
                 if (store.resource.ExchangeStoreType.Equals(OlExchangeStoreType.olExchangePublicFolder))
                 {
@@ -80,8 +79,10 @@ namespace QuariNor
                     {
                         // Parent on the top folder may be something other than a folder, so the
                         // catch returns the current, possibly undefined, setting.
-                        if (!lorlerixSetting.isDefined() && currentFolder.Parent != null)
-                            return loadLorlerixSettings(currentFolder.Parent);
+                        if (!lorlerixSetting.isDefined())
+                            using (var parent = new DisposableCom<dynamic>(currentFolder.Parent, "parent"))
+                                if (parent.resource != null)
+                                    return loadLorlerixSettings(parent.resource);
                         LOGGER.Debug("Found setting for path: " + string.Join("/", replacePath) + ", setting: " + lorlerixSetting.accountName + ", key defined: " + (lorlerixSetting.apiToken.Length > 0));
                         return lorlerixSetting;
                     }

@@ -197,9 +197,11 @@ namespace QuariNor
                                 }
 
                                 // The service's CC and BCC values are appended to whatever the
-                                // mail already holds rather than replacing it.
-                                mailItemResource.resource.CC += smartResponse.ccRecipient;
-                                mailItemResource.resource.BCC += smartResponse.bccRecipient;
+                                // mail already holds rather than replacing it, separated by "; ".
+                                mailItemResource.resource.CC = string.Join("; ", new[] { mailItemResource.resource.CC, smartResponse.ccRecipient }
+                                    .Where(recipients => !string.IsNullOrEmpty(recipients)));
+                                mailItemResource.resource.BCC = string.Join("; ", new[] { mailItemResource.resource.BCC, smartResponse.bccRecipient }
+                                    .Where(recipients => !string.IsNullOrEmpty(recipients)));
 
                                 // The message is built before the attachments are added. Its
                                 // messageId is the one later reported with the consume command.
@@ -372,9 +374,6 @@ namespace QuariNor
                         var languageCommand = new PostLanguageCommand();
                         languageCommand.message = buildEmailMessage(mailItemResource.resource);
                         languageCommand.language = this.currentLanguageCode;
-                        languageCommand.message.metadataFields.Add(
-                            languageMetadataField()
-                        );
 
                         SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 
@@ -450,9 +449,6 @@ namespace QuariNor
                         var languageCommand = new PostLanguageCommand();
                         languageCommand.message = buildEmailMessage(mailItemResource.resource);
                         languageCommand.language = languageCode;
-                        languageCommand.message.metadataFields.Add(
-                            languageMetadataField()
-                        );
 
                         SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 
@@ -603,6 +599,7 @@ namespace QuariNor
             }
             finally
             {
+                mailItemResource?.Dispose();
                 reloadButtonIsEnabled = true;
                 if (ribbon != null)
                 {
@@ -628,8 +625,8 @@ namespace QuariNor
             );
             const string PR_SMTP_SenderEmail =
                 "http://schemas.microsoft.com/mapi/proptag/0x1042001F";
-            string senderAddress = mailItem.PropertyAccessor.GetProperty(
-                PR_SMTP_SenderEmail
+            string senderAddress = EmailMessage.getOptionalProperty(
+                mailItem, PR_SMTP_SenderEmail
             );
             // When Outlook returns a non-empty value for this property, it replaces the
             // ribbon-based messageId.

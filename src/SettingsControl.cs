@@ -344,9 +344,9 @@ namespace QuariNor
 
             var blacklistAccount = new HashSet<string>();
 
-            try
+            foreach (Store account in application.Session.Stores)
             {
-                foreach (Store account in application.Session.Stores)
+                try
                 {
                     LOGGER.Info("Start adding account " + account.DisplayName);
 
@@ -418,10 +418,10 @@ namespace QuariNor
                         }
                     }
                 }
-            }
-            catch (System.Exception e)
-            {
-                LOGGER.Error("Could not load account.", e);
+                catch (System.Exception e)
+                {
+                    LOGGER.Error("Could not load account.", e);
+                }
             }
 
             // This handler only shows the confirmation. The saving is done by the handlers each

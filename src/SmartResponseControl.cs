@@ -51,6 +51,8 @@ namespace QuariNor
         private OutlookTheme outlookTheme;
         private string style;
         private bool isGoldStandardPaused = false;
+        private EventHandler smartResponseItemsChanged;
+        private ToolTip internalNoteToolTip = new ToolTip();
 
         private void getAllStoreNames()
         {
@@ -178,7 +180,6 @@ namespace QuariNor
                 control.Top = currentTop;
                 if (control.Text.Equals("--Space--"))
                 {
-                    control.Text = "";
                     currentTop += td / 2;
                 }
                 else
@@ -814,7 +815,8 @@ namespace QuariNor
                                     smartResponseItems.Items.AddRange(smartResponses.ToArray());
                                     this.smartResponseItems.Visible = true;
                                     this.smartResponseLabel.Visible = true;
-                                    this.smartResponseItems.SelectedIndexChanged += new EventHandler((sender, e) =>
+                                    this.smartResponseItems.SelectedIndexChanged -= smartResponseItemsChanged;
+                                    this.smartResponseItems.SelectedIndexChanged += smartResponseItemsChanged = new EventHandler((sender, e) =>
                                     {
                                         SmartResponse smartResponse = (SmartResponse) smartResponseItems.SelectedItem
                                             ;
@@ -1320,21 +1322,20 @@ namespace QuariNor
             }
             catch (Exception exception)
             {
-                LOGGER.Error("Error updating smart response proposals", exception);
+                exceptionHandling(exception);
             }
         }
 
         void updateSmartResponse(SmartResponse smartResponse)
         {
             String smartResponseBodyTextWithoutFonts = 
-                    Regex.Replace(smartResponse.smartResponse, "[0-9]+[(pt)|(px)|(em)]", String.Empty);
+                    Regex.Replace(smartResponse.smartResponse, "[0-9]+(pt|px|em)", String.Empty);
             this.selectedSmartResponse = smartResponse;
             this.srpWebBrowser.DocumentText = style + smartResponseBodyTextWithoutFonts;
             if (smartResponse.note.Length > 0)
             {
                 this.internalNote.Text = smartResponse.note;
-                ToolTip toolTip1 = new ToolTip();
-                toolTip1.SetToolTip(this.internalNote, smartResponse.note);
+                internalNoteToolTip.SetToolTip(this.internalNote, smartResponse.note);
 
                 this.internalNote.Visible = true;
                 this.internalNoteLabel.Visible = true;

@@ -88,6 +88,13 @@ namespace QuariNorHost
 
             var reply = new Button { Text = "Antworten", Dock = DockStyle.Top, Height = 30 };
             reply.Click += (sender, e) => (explorer.Selection.Count == 1 ? explorer.Selection[1] as MailItem : null)?.Reply().Display();
+            var compose = new Button { Text = "Neue E-Mail", Dock = DockStyle.Top, Height = 30 };
+            compose.Click += (sender, e) =>
+            {
+                var mail = new MailItem();
+                mail.Move(explorer.CurrentFolder.Store.GetDefaultFolder(OlDefaultFolders.olFolderDrafts));
+                mail.Display();
+            };
             var delete = new Button { Text = "Löschen", Dock = DockStyle.Top, Height = 30 };
             delete.Click += (sender, e) =>
             {
@@ -125,6 +132,7 @@ namespace QuariNorHost
             list.Controls.Add(mails);
             list.Controls.Add(delete);
             list.Controls.Add(reply);
+            list.Controls.Add(compose);
             list.Controls.Add(folders);
             Controls.Add(list);
             Controls.Add(panes);

@@ -107,7 +107,8 @@ api.MapPost("/goldStandardClassification", async (HttpRequest request) =>
 api.MapPost("/language", async (HttpRequest request) =>
 {
     JsonNode command = await read(request);
-    log($"language messageId={command["message"]?["messageId"]} language={command["language"]} salutation={metadata(command["message"], "salutation")}");
+    log($"language messageId={command["message"]?["messageId"]} language={command["language"]} salutation={metadata(command["message"], "salutation")}"
+        + $" fields=[{string.Join(",", command["message"]?["metadataFields"]?.AsArray().Select(field => (string)field["metadataFieldId"]) ?? [])}]");
     return Results.Json(proposals(request, command["message"], language(command["message"], (string)command["language"]), classify(command["message"]), false));
 });
 

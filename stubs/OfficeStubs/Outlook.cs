@@ -334,10 +334,13 @@ namespace Microsoft.Office.Interop.Outlook
         private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 
         /// <summary>
-        /// A property that was never set reads as null.
+        /// As in Outlook, reading a property that the item does not have is an error.
         /// </summary>
         public dynamic GetProperty(string SchemaName) =>
-            properties.TryGetValue(SchemaName, out object value) ? value : null;
+            properties.TryGetValue(SchemaName, out object value) ? value
+                : throw new COMException("The item has no property " + SchemaName);
+
+        internal object find(string SchemaName) => properties.TryGetValue(SchemaName, out object value) ? value : null;
 
         public void SetProperty(string SchemaName, object Value) => properties[SchemaName] = Value;
     }
@@ -458,7 +461,7 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         internal string senderAddress() =>
-            (string)PropertyAccessor.GetProperty(SenderSmtpTag) ?? Sender?.Address;
+            (string)PropertyAccessor.find(SenderSmtpTag) ?? Sender?.Address;
 
         private Application application() => (parent as Folder)?.Store.Session?.Application;
 
@@ -485,7 +488,7 @@ namespace Microsoft.Office.Interop.Outlook
         private MailItem answer(string prefix)
         {
             var answer = new MailItem { Subject = prefix + Subject, UnRead = false };
-            answer.PropertyAccessor.SetProperty(InReplyToTag, PropertyAccessor.GetProperty(MessageIdTag));
+            answer.PropertyAccessor.SetProperty(InReplyToTag, PropertyAccessor.find(MessageIdTag));
             string quoted = Regex.Replace(HTMLBody ?? "", "(?is)^.*?<body[^>]*>|</body>.*$", "");
             answer.HTMLBody = "<html><body><hr><blockquote>" + quoted + "</blockquote></body></html>";
             var parentFolder = parent as Folder;

@@ -50,6 +50,10 @@ namespace QuariNor.Tests
             Assert.Equal("100234", harness.Field("orderNumber").Text);
             Assert.Equal("2 Nachrichten", harness.Find<Label>("numberMessagesSender").Text);
             Assert.NotNull(harness.Action("Ticket anlegen"));
+
+            int[] tops = harness.Pane.Controls.Cast<Control>().Select(control => control.Top).ToArray();
+            harness.Pane.Width += 10;
+            Assert.Equal(tops, harness.Pane.Controls.Cast<Control>().Select(control => control.Top).ToArray());
         }
 
         [Fact]
@@ -217,6 +221,17 @@ namespace QuariNor.Tests
             Assert.True(server.Saw("draftSmartResponseProposals messageId=<invoice-1@firma.example>"));
             Assert.Contains("tag=\"t-standard___p-standard\"", menu);
             Assert.StartsWith("<html><body>Sehr geehrte Damen und Herren,<br><br>vielen Dank für Ihre Nachricht.", harness.Draft.HTMLBody);
+
+            harness.Draft.BCC = "chef@quarinor.example";
+            Harness.FillFields(new Dictionary<string, string> { { "invoiceNumber", "R-1" } });
+            harness.Ribbon.useSmartResponse(new RibbonControl("idp-invoice-copy", "t-invoice___p-invoice-copy"));
+            Harness.Pump(() => server.Saw("consumeSmartResponse emailId=<invoice-1@firma.example> proposal=p-invoice-copy"), "the second consume call");
+            Assert.Equal("chef@quarinor.example; buchhaltung@example.com", harness.Draft.BCC);
+
+            var newMail = new MailItem { To = "erika@firma.example" };
+            newMail.Move(harness.Inbox.Store.GetDefaultFolder(OlDefaultFolders.olFolderDrafts));
+            newMail.Display();
+            Harness.Pump(() => server.Saw("draftSmartResponseProposals messageId=ribbon_"), "the new mail's proposals");
         }
 
         [Fact]
@@ -228,7 +243,7 @@ namespace QuariNor.Tests
             harness.Ribbon.changeLanguageEventContext(new RibbonControl("languageEN", "EN"));
             Harness.Pump(() => harness.Ribbon.getMenuIsEnabled(null), "the English proposals");
 
-            Assert.True(server.Saw("language messageId=<invoice-1@firma.example> language=EN"));
+            Assert.True(server.Saw("language messageId=<invoice-1@firma.example> language=EN salutation= fields=[language]"));
             Assert.Equal("Englisch", harness.Ribbon.getLanguage(null));
             Assert.Equal("Dear Sir or Madam,", harness.Ribbon.getSalutation(null));
         }

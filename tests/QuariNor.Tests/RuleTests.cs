@@ -163,6 +163,7 @@ namespace QuariNor.Tests
             });
 
             Assert.Equal("Bestellung", harness.Find<ComboBox>("classItems").SelectedItem);
+            Assert.Equal("Die Antwort gehört zu einer anderen Nachricht.", harness.Error);
         }
 
         [Fact]
