@@ -102,16 +102,16 @@ namespace QuariNor
                             var topicTreeId = tagParts[0];
                             var smartResponseId = tagParts[1];
 
-                            var recipients1 = "";
-                            var recipientList1 = EmailMessage.getRecipients(mailItemResource.resource.Recipients);
-                            if (recipientList1.Count > 0) {
-                                recipients1 = recipientList1.FirstOrDefault();
+                            var receivingAddress = "";
+                            var recipientList = EmailMessage.getRecipients(mailItemResource.resource.Recipients);
+                            if (recipientList.Count > 0) {
+                                receivingAddress = recipientList.FirstOrDefault();
                             }
                             
                             var fetchSmartResponseProposalCommand = new FetchSmartResponseProposalCommand(
                                 topicTreeId,
                                 smartResponseId,
-                                recipients1,
+                                receivingAddress,
                                 currentLanguageCode
                             );
 
@@ -623,16 +623,16 @@ namespace QuariNor
             emailMessage.metadataFields.Add(
                 this.languageMetadataField()
             );
-            const string PR_SMTP_SenderEmail =
+            const string inReplyToUrl =
                 "http://schemas.microsoft.com/mapi/proptag/0x1042001F";
-            string senderAddress = EmailMessage.getOptionalProperty(
-                mailItem, PR_SMTP_SenderEmail
+            string inReplyToMessageId = EmailMessage.getOptionalProperty(
+                mailItem, inReplyToUrl
             );
             // When Outlook returns a non-empty value for this property, it replaces the
             // ribbon-based messageId.
-            if (senderAddress != null && !senderAddress.Equals(""))
+            if (inReplyToMessageId != null && !inReplyToMessageId.Equals(""))
             {
-                emailMessage.messageId = senderAddress;
+                emailMessage.messageId = inReplyToMessageId;
             }
 
             return emailMessage;
@@ -642,10 +642,10 @@ namespace QuariNor
         {
             // The label follows the language of the loaded proposals, not currentLanguageCode. The
             // two can differ until a request has completed.
-            return ((Language)Language.fromIso(
+            return Language.fromIso(
                 this.smartResponseProposals.language,
                 Globals.LorlerixOutlookAddon.translation
-            ))
+            )
                 .ToString();
         }
 
@@ -908,15 +908,15 @@ namespace QuariNor
         // Return Resource text.
         private static string GetResourceText(string resourceName)
         {
-            var asmbly = Assembly.GetExecutingAssembly();
-            var resourceNames = asmbly.GetManifestResourceNames();
+            var assembly = Assembly.GetExecutingAssembly();
+            var resourceNames = assembly.GetManifestResourceNames();
             for (var i = 0; i < resourceNames.Length; i++)
             {
                 // Resource names are matched without regard to case. The method returns null when
                 // no resource matches.
                 if (string.Compare(resourceName, resourceNames[i], StringComparison.OrdinalIgnoreCase) == 0)
                 {
-                    using (StreamReader resourceReader = new StreamReader(asmbly.GetManifestResourceStream(resourceNames[i])))
+                    using (StreamReader resourceReader = new StreamReader(assembly.GetManifestResourceStream(resourceNames[i])))
                     {
                         if (resourceReader != null)
                         {
