@@ -1759,7 +1759,7 @@ namespace QuariNor
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void routingButton_Click(object sender, EventArgs e)
         {
             this.updateSmartResponseVisibility(false, null);
             this.Cursor = Cursors.WaitCursor;
@@ -2009,7 +2009,7 @@ namespace QuariNor
             this.routingButton.TabIndex = 26;
             this.routingButton.Text = "E-Mail verschieben";
             this.routingButton.UseVisualStyleBackColor = false;
-            this.routingButton.Click += new System.EventHandler(this.button1_Click);
+            this.routingButton.Click += new System.EventHandler(this.routingButton_Click);
             // 
             // finishMessageButton
             // 
