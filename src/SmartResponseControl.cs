@@ -105,41 +105,41 @@ namespace QuariNor
         }
         private int distance()
         {
-            double y = this.CurrentAutoScaleDimensions.Height / 96f;
-            int x = (int) (25 * y);
+            double scale = this.CurrentAutoScaleDimensions.Height / 96f;
+            int margin = (int) (25 * scale);
             if (this.VScroll)
             {
-                x += 20;
+                margin += 20;
             }
 
-            return x;
+            return margin;
         }
 
         private void adjustWidth(object sender, EventArgs e)
         {
-            int x = distance();
+            int margin = distance();
 
-            srpWebBrowser.Width = this.Width - x;
-            smartResponseItems.Width = this.Width - x;
-            classItems.Width = this.Width - x;
-            internalNote.Width = this.Width - x;
-            internalNoteLabel.Width = this.Width - x;
-            classItemsLabel.Width = this.Width - x;
-            exceptionLabel.Width = this.Width - x;
-            srpLabel.Width = Width - x;
-            createSmartResponseButton.Width = this.Width - x;
-            respondWithSalutation.Width = this.Width - x;
-            routingButton.Width = this.Width - x;
-            finishMessageButton.Width = this.Width - x;
+            srpWebBrowser.Width = this.Width - margin;
+            smartResponseItems.Width = this.Width - margin;
+            classItems.Width = this.Width - margin;
+            internalNote.Width = this.Width - margin;
+            internalNoteLabel.Width = this.Width - margin;
+            classItemsLabel.Width = this.Width - margin;
+            exceptionLabel.Width = this.Width - margin;
+            srpLabel.Width = Width - margin;
+            createSmartResponseButton.Width = this.Width - margin;
+            respondWithSalutation.Width = this.Width - margin;
+            routingButton.Width = this.Width - margin;
+            finishMessageButton.Width = this.Width - margin;
 
             foreach (Control control in this.fieldControls)
             {
-                control.Width = this.Width - x;
+                control.Width = this.Width - margin;
             }
 
             foreach (Button button in this.userActionButtons)
             {
-                button.Width = this.Width - x;
+                button.Width = this.Width - margin;
             }
         }
 
@@ -148,7 +148,7 @@ namespace QuariNor
             double scale = this.CurrentAutoScaleDimensions.Height / 96f;
             double menuOffset = activeExplorer.CommandBars["Ribbon"].Height + 160 * scale;
 
-            int td = (int) (20 * scale);
+            int rowHeight = (int) (20 * scale);
             int fieldOffset = (int) (50 * scale);
 
             int currentTop = (int) (63 * scale);
@@ -156,21 +156,21 @@ namespace QuariNor
             if (this.smartResponseItems.Visible)
             {
                 smartResponseLabel.Top = currentTop;
-                smartResponseItems.Top = currentTop + td;
+                smartResponseItems.Top = currentTop + rowHeight;
                 currentTop += fieldOffset;
             }
 
             if (this.internalNote.Visible)
             {
                 internalNoteLabel.Top = currentTop;
-                internalNote.Top = currentTop + td; 
+                internalNote.Top = currentTop + rowHeight; 
                 currentTop += fieldOffset;
             }
 
             if (this.numberMessagesSender.Visible)
             {
                 NumberMessagesSenderLabel.Top = currentTop;
-                numberMessagesSender.Top = currentTop + td;
+                numberMessagesSender.Top = currentTop + rowHeight;
                 currentTop += fieldOffset;
             }
 
@@ -180,18 +180,18 @@ namespace QuariNor
                 control.Top = currentTop;
                 if (control.Text.Equals("--Space--"))
                 {
-                    currentTop += td / 2;
+                    currentTop += rowHeight / 2;
                 }
                 else
                 {
-                    currentTop += td;
+                    currentTop += rowHeight;
                 }
             }
 
             currentTop += 10;
 
             srpLabel.Top = currentTop;
-            currentTop += td;
+            currentTop += rowHeight;
 
             srpWebBrowser.Top = currentTop;
 
@@ -201,7 +201,7 @@ namespace QuariNor
                      currentTop));
             srpWebBrowser.Height = webBrowserHeight;
             exceptionLabel.Height = webBrowserHeight;
-            currentTop += webBrowserHeight + td;
+            currentTop += webBrowserHeight + rowHeight;
 
             createSmartResponseButton.Top = currentTop;
             currentTop += fieldOffset;
@@ -382,9 +382,9 @@ namespace QuariNor
 
         private string getDefaultFolderName(OlDefaultFolders olDefaultFolder, Store currentStore)
         {
-            using (var outboxCom = new DisposableCom<MAPIFolder>(currentStore.GetDefaultFolder(olDefaultFolder), "mapi-folder"))
+            using (var folderCom = new DisposableCom<MAPIFolder>(currentStore.GetDefaultFolder(olDefaultFolder), "mapi-folder"))
             {
-                return outboxCom.resource.Name;
+                return folderCom.resource.Name;
             }
         }
 
@@ -596,13 +596,13 @@ namespace QuariNor
         {
             if (activeExplorer.Selection.Count == 1)
             {
-                object type = activeExplorer.Selection[1];
-                if (type is MailItem)
+                object selectedItem = activeExplorer.Selection[1];
+                if (selectedItem is MailItem)
                 {
-                    return new DisposableCom<MailItem>(type as MailItem, "mailItem");
+                    return new DisposableCom<MailItem>(selectedItem as MailItem, "mailItem");
                 }
-                String t = Information.TypeName(type);
-                throw new LorlerixException(translation.get(Translation.srMessageType) + t);
+                String typeName = Information.TypeName(selectedItem);
+                throw new LorlerixException(translation.get(Translation.srMessageType) + typeName);
             }
 
             throw new LorlerixException(translation.get(Translation.srMultipleMessages));
@@ -838,7 +838,7 @@ namespace QuariNor
 
                             currentMailItem = "unset";
 
-                            int fieldNameWith = 230;
+                            int fieldNameWidth = 230;
                             int fieldLabelHeight = 13;
 
                             foreach (Control control in fieldControls)
@@ -874,7 +874,7 @@ namespace QuariNor
 
                                 fieldName.AutoSize = true;
                                 fieldName.Location = new Point(8, 260);
-                                fieldName.Size = new Size(fieldNameWith, fieldLabelHeight);
+                                fieldName.Size = new Size(fieldNameWidth, fieldLabelHeight);
                                 fieldName.Font = new Font("Microsoft Sans Serif", 9F, FontStyle.Regular);
 
                                 if (field.fieldType.Equals("StringArray") &&
@@ -960,10 +960,10 @@ namespace QuariNor
                                                             linkTarget = match.Groups[1].Value;
                                                         }
                                                     }
-                                                    catch (Exception startProcessException)
+                                                    catch (Exception regexException)
                                                     {
                                                         LOGGER.Warn("Could not check url with regex",
-                                                            startProcessException);
+                                                            regexException);
                                                     }
 
                                                     fieldValue.Text = metadataFieldLabel;
@@ -988,7 +988,7 @@ namespace QuariNor
 
                                                     fieldValue.AutoSize = true;
                                                     fieldValue.Left = 10;
-                                                    fieldValue.Size = new Size(fieldNameWith, fieldLabelHeight);
+                                                    fieldValue.Size = new Size(fieldNameWidth, fieldLabelHeight);
                                                     fieldValue.Tag = field.fieldNameId;
 
                                                     fieldControls.Add(fieldValue);
@@ -1016,7 +1016,7 @@ namespace QuariNor
                                                     });
                                                     fieldValue.AutoSize = true;
                                                     fieldValue.Left = 10;
-                                                    fieldValue.Size = new Size(fieldNameWith, fieldLabelHeight);
+                                                    fieldValue.Size = new Size(fieldNameWidth, fieldLabelHeight);
                                                     fieldValue.Tag = field.fieldNameId;
 
                                                     fieldControls.Add(fieldValue);
@@ -1096,9 +1096,9 @@ namespace QuariNor
                                     }
                                 }
 
-                                Label fieldNameLableSpace = new Label();
-                                fieldNameLableSpace.Text = "--Space--";
-                                fieldControls.Add(fieldNameLableSpace);
+                                Label fieldNameLabelSpace = new Label();
+                                fieldNameLabelSpace.Text = "--Space--";
+                                fieldControls.Add(fieldNameLabelSpace);
                             }
 
                             ToolStripMenuItem userActionRootItem =
@@ -1272,10 +1272,10 @@ namespace QuariNor
 
                             if (userActionRootItem.DropDownItems.Count > 0)
                             {
-                                ToolStripSeparator userActionSeperator = new ToolStripSeparator();
-                                userActionSeperator.BackColor = outlookTheme.backgroundColor;
-                                userActionSeperator.ForeColor = outlookTheme.textForeColor;
-                                userActionRootItem.DropDownItems.Add(userActionSeperator);
+                                ToolStripSeparator userActionSeparator = new ToolStripSeparator();
+                                userActionSeparator.BackColor = outlookTheme.backgroundColor;
+                                userActionSeparator.ForeColor = outlookTheme.textForeColor;
+                                userActionRootItem.DropDownItems.Add(userActionSeparator);
                             }
 
                             ToolStripMenuItem salutationOption = new ToolStripMenuItem(
