@@ -297,8 +297,7 @@ namespace QuariNor
                 {
                     LOGGER.Warn("Lorlerix Exception", exception);
                 }
-                LorlerixException lorlerixException = (LorlerixException) exception;
-                this.exceptionLabel.Text = lorlerixException.Message;
+                this.exceptionLabel.Text = exception.Message;
             }
             else
             {
@@ -883,9 +882,7 @@ namespace QuariNor
                                     string[] values = (from metadataField in smartResponseProposals.metadata
                                         where metadataField.metadataFieldId.Equals(field.fieldNameId)
                                         orderby metadataField.metadataValue
-                                        select metadataField.metadataValue
-                                        into metadataFieldValue
-                                        select metadataFieldValue).ToArray();
+                                        select metadataField.metadataValue).ToArray();
 
                                     string selectedValue = (from metadataField in smartResponseProposals.metadata
                                         where metadataField.metadataFieldId.Equals(field.fieldNameId + "_selected")
@@ -1387,7 +1384,7 @@ namespace QuariNor
                         binaryMetadataFields = binaryMetadataFields.Append(this.messageBase64MetadataField(mailItem)).Append(this.mimeBase64MetadataField(mailItem)).ToList();
                     }
 
-                    if (this.smartResponseProposals != (SmartResponseProposals) null & isUserAction)
+                    if (this.smartResponseProposals != null & isUserAction)
                     {
                         oldMetadataFields = (from oldMetadata in this.smartResponseProposals.metadata
                             where !(from mf in newMetadataFields
@@ -1525,7 +1522,7 @@ namespace QuariNor
                 {
                     if (mailItem != null)
                     {
-                        string goldStandardLabel = (string) this.classItems.GetItemText(this.classItems.SelectedItem);
+                        string goldStandardLabel = this.classItems.GetItemText(this.classItems.SelectedItem);
                         if (goldStandardLabel != null)
                         {
                             sendClassifyGoldStandardCommand(mailItem.resource, goldStandardLabel);
@@ -1769,7 +1766,7 @@ namespace QuariNor
                 {
                     if (mailItem != null)
                     {
-                        string goldStandardLabel = (string) this.classItems.GetItemText(this.classItems.SelectedItem);
+                        string goldStandardLabel = this.classItems.GetItemText(this.classItems.SelectedItem);
                         if (goldStandardLabel != null)
                         {
                             this.moveMessage(goldStandardLabel, mailItem.resource);
@@ -1846,7 +1843,7 @@ namespace QuariNor
                         {
                             mailItem.UnRead = true;
                             mailItem.Move(targetFolder);
-                            using (var ns = new DisposableCom<NameSpace>(((NameSpace) application.GetNamespace("MAPI")), "NameSpace"))
+                            using (var ns = new DisposableCom<NameSpace>(application.GetNamespace("MAPI"), "NameSpace"))
                             {
                                 ns.resource.SendAndReceive(false);
                             }
