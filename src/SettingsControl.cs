@@ -222,17 +222,17 @@ namespace QuariNor
             passwordLabel.Size = new Size(sizeLabelWidth, labelHeight);
             passwordLabel.ForeColor = outlookTheme.textForeColor;
 
-            ColoredTextBox passwordTestBox = new ColoredTextBox();
-            this.registeredLoginInputs.Add(passwordTestBox);
+            ColoredTextBox passwordTextBox = new ColoredTextBox();
+            this.registeredLoginInputs.Add(passwordTextBox);
             int passwordTextBoxRow = 4;
-            passwordTestBox.Text = "";
-            passwordTestBox.PasswordChar = '*';
-            passwordTestBox.TabIndex = groupIndex + passwordTextBoxRow;
-            passwordTestBox.Location = new Point(20, startTop + (rowHeight * passwordTextBoxRow));
-            passwordTestBox.Size = new Size(sizeTextBoxWidth, sizeTextBoxHeight);
-            passwordTestBox.ForeColor = outlookTheme.textForeColor;
-            passwordTestBox.BorderColor = outlookTheme.borderColor;
-            passwordTestBox.BackColor = outlookTheme.backgroundColor;
+            passwordTextBox.Text = "";
+            passwordTextBox.PasswordChar = '*';
+            passwordTextBox.TabIndex = groupIndex + passwordTextBoxRow;
+            passwordTextBox.Location = new Point(20, startTop + (rowHeight * passwordTextBoxRow));
+            passwordTextBox.Size = new Size(sizeTextBoxWidth, sizeTextBoxHeight);
+            passwordTextBox.ForeColor = outlookTheme.textForeColor;
+            passwordTextBox.BorderColor = outlookTheme.borderColor;
+            passwordTextBox.BackColor = outlookTheme.backgroundColor;
 
             Button loginButton = new Button();
             this.registeredLoginInputs.Add(loginButton);
@@ -261,7 +261,7 @@ namespace QuariNor
                 LoginBackgroundTask loginTask = new LoginBackgroundTask(httpClient);
                 try
                 {
-                    AccessToken accessToken = await loginTask.login(new LoginRequest(usernameTextBox.Text, passwordTestBox.Text));
+                    AccessToken accessToken = await loginTask.login(new LoginRequest(usernameTextBox.Text, passwordTextBox.Text));
                     // Only the user name is stored, and only after a successful login. The
                     // password goes only into the login request.
                     lorlerixSettingsPersister.saveLoggedInUser(usernameTextBox.Text);
@@ -291,7 +291,7 @@ namespace QuariNor
             this.Controls.Add(usernameLabel);
             this.Controls.Add(usernameTextBox);
             this.Controls.Add(passwordLabel);
-            this.Controls.Add(passwordTestBox);
+            this.Controls.Add(passwordTextBox);
             this.Controls.Add(loginButton);
         }
 
@@ -372,8 +372,8 @@ namespace QuariNor
 
                     if (isSelectedEmailBox)
                     {
-                        int widthAccount = addSettingForAccount(account.DisplayName, startTop, groupIndex, availableScopes, accessToken);
-                        startTop += widthAccount;
+                        int accountHeight = addSettingForAccount(account.DisplayName, startTop, groupIndex, availableScopes, accessToken);
+                        startTop += accountHeight;
                         groupIndex += 10;
                     }
 
@@ -408,8 +408,8 @@ namespace QuariNor
                                     // first gets a block, so no two blocks save the same setting.
                                     if (!blacklistAccount.Contains(accountFolder))
                                     {
-                                        int widthFolder = addSettingForAccount(accountFolder, startTop, groupIndex, availableScopes, accessToken);
-                                        startTop += widthFolder;
+                                        int folderHeight = addSettingForAccount(accountFolder, startTop, groupIndex, availableScopes, accessToken);
+                                        startTop += folderHeight;
                                         groupIndex += 10;
                                         blacklistAccount.Add(accountFolder);
                                     }
