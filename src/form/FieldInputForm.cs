@@ -51,7 +51,7 @@ namespace QuariNor.form {
             ColoredTextBox textBox = new ColoredTextBox();
             textBox.Location = new Point(19, (int)(heightSpace * (startIndex + 0.7)));
             textBox.Name = "textBox_" + field.fieldNameId;
-            textBox.Size = new Size(440, 20);
+            textBox.Size = new Size(controlWidth, 20);
             textBox.TabIndex = tabIndex;
             textBox.Tag = field.fieldNameId;
             textBox.BackColor = outlookTheme.backgroundColor;
@@ -80,7 +80,7 @@ namespace QuariNor.form {
             Label label = new Label();
             label.AutoSize = true;
             label.Location = new Point(19, (int)(heightSpace * startIndex));
-            label.Size = new Size(440, 20);
+            label.Size = new Size(controlWidth, 20);
             if (field.fieldNameLabel.Length > 0) {
                 label.Text = field.fieldNameLabel + ":";
             }
@@ -133,9 +133,6 @@ namespace QuariNor.form {
         /// 9 × 30 = 270.
         /// </summary>
         private void InitializeComponent() {
-            SizeF currentAutoScaleDimensions = CurrentAutoScaleDimensions;
-            SizeF autoScaleFactor = AutoScaleFactor;
-            SizeF autoScaleDimensions = AutoScaleDimensions;
             confirm = new System.Windows.Forms.Button() {
                 Cursor = Cursors.Hand,
                 BackColor = System.Drawing.Color.FromArgb(32, 69, 167),
