@@ -18,9 +18,9 @@ namespace QuariNor
 
         private bool released;
 
-        public DisposableCom(T mailItem, string name)
+        public DisposableCom(T resource, string name)
         {
-            resource = mailItem;
+            this.resource = resource;
             this.name = name;
         }
 

@@ -119,10 +119,10 @@ namespace QuariNor
                         // Each attachment goes through a uniquely named temp file because
                         // SaveAsFile writes to disk; the Guid keeps concurrent or repeated saves
                         // from colliding.
-                        foreach (var attachmentSender in attachments.resource)
+                        foreach (var outlookAttachment in attachments.resource)
                         {
                             using (var attachment =
-                                   new DisposableCom<Microsoft.Office.Interop.Outlook.Attachment>((Microsoft.Office.Interop.Outlook.Attachment)attachmentSender, "attachment"))
+                                   new DisposableCom<Microsoft.Office.Interop.Outlook.Attachment>((Microsoft.Office.Interop.Outlook.Attachment)outlookAttachment, "attachment"))
                             {
                                 var tempFile = Path.Combine(Path.GetTempPath(),
                                     "lorlerix_" + Guid.NewGuid().ToString());
@@ -207,9 +207,9 @@ namespace QuariNor
             {
                 try
                 {
-                    var pr = "http://schemas.microsoft.com/mapi/proptag/0x39FE001E";
+                    var prSmtpEmail = "http://schemas.microsoft.com/mapi/proptag/0x39FE001E";
 
-                    dynamic recip = recipient.PropertyAccessor.GetProperty(pr);
+                    dynamic recip = recipient.PropertyAccessor.GetProperty(prSmtpEmail);
                     if (recipient.Type == (int)OlMailRecipientType.olTo)
                     {
                         recipientList.Add(recip);
