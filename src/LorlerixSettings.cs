@@ -44,11 +44,11 @@ namespace QuariNor
         {
             LorlerixSetting lorlerixSetting = null;
 
-            foreach (LorlerixSetting ms in this.lorlerixSettings)
+            foreach (LorlerixSetting setting in this.lorlerixSettings)
             {
                 // Throws if a stored entry has a null accountName.
-                if (ms.accountName.Equals(accountName)) {
-                    lorlerixSetting = ms;
+                if (setting.accountName.Equals(accountName)) {
+                    lorlerixSetting = setting;
                 }
             }
 

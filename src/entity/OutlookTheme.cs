@@ -75,12 +75,12 @@ namespace QuariNor.entity
             {
                 String version = getOutlookVersion();
                 String subKey = @"Software\Microsoft\Office\" + version + @"\Common";
-                using (RegistryKey commonCompanyKey = Registry.CurrentUser.OpenSubKey(subKey, false))
+                using (RegistryKey commonKey = Registry.CurrentUser.OpenSubKey(subKey, false))
                 {
                     // A missing value yields 1, which matches no constant and so gets the white
                     // scheme. A missing key makes OpenSubKey return null, and a non-integer value
                     // fails the cast. Both throw and are caught below, which also gives WHITE.
-                    return (int)commonCompanyKey.GetValue(OfficeThemeValueName, 1);
+                    return (int)commonKey.GetValue(OfficeThemeValueName, 1);
                 }
             }
             catch (Exception err)
