@@ -16,12 +16,12 @@ namespace QuariNor
     {
         private static readonly ILog LOGGER = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private LorlerixSetting lorlerixSettings;
+        private LorlerixSetting lorlerixSetting;
         private HttpClient httpClient;
 
-        public ClassifyGoldStandardBackgroundTask(LorlerixSetting lorlerixSettings, HttpClient httpClient)
+        public ClassifyGoldStandardBackgroundTask(LorlerixSetting lorlerixSetting, HttpClient httpClient)
         {
-            this.lorlerixSettings = lorlerixSettings;
+            this.lorlerixSetting = lorlerixSetting;
             this.httpClient = httpClient;
         }
 
@@ -29,7 +29,7 @@ namespace QuariNor
         {
             // topicModelBaseUri ends in "api/", so the relative path resolves to
             // ".../api/goldStandardClassification".
-            Uri uri = new Uri(lorlerixSettings.topicModelBaseUri(), "goldStandardClassification");
+            Uri uri = new Uri(lorlerixSetting.topicModelBaseUri(), "goldStandardClassification");
 
             using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, uri))
             {
@@ -41,7 +41,7 @@ namespace QuariNor
 
                 // The setting's apiToken is sent as a bearer token; an empty token still goes out
                 // and comes back as 401.
-                request.Headers.Add("Authorization", "Bearer " + lorlerixSettings.apiToken);
+                request.Headers.Add("Authorization", "Bearer " + lorlerixSetting.apiToken);
                 request.Content = new StringContent(JsonConvert.SerializeObject(classifyGoldStandardCommand), Encoding.UTF8, "application/json");
 
                 using (HttpResponseMessage response = await httpClient.SendAsync(request))

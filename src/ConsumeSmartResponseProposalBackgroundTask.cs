@@ -16,12 +16,12 @@ namespace QuariNor
     {
         private static readonly ILog LOGGER = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private LorlerixSetting lorlerixSettings;
+        private LorlerixSetting lorlerixSetting;
         private HttpClient httpClient;
 
-        public ConsumeSmartResponseProposalBackgroundTask(LorlerixSetting lorlerixSettings, HttpClient httpClient)
+        public ConsumeSmartResponseProposalBackgroundTask(LorlerixSetting lorlerixSetting, HttpClient httpClient)
         {
-            this.lorlerixSettings = lorlerixSettings;
+            this.lorlerixSetting = lorlerixSetting;
             this.httpClient = httpClient;
         }
 
@@ -32,13 +32,13 @@ namespace QuariNor
         public async Task<HttpStatusCode> RunAsync(ConsumeSmartResponseProposalCommand consumeSmartResponseProposalCommand)
         {
             // Resolves against the "api/" base to ".../api/consumeSmartResponse".
-            Uri uri = new Uri(lorlerixSettings.topicModelBaseUri(), "consumeSmartResponse");
+            Uri uri = new Uri(lorlerixSetting.topicModelBaseUri(), "consumeSmartResponse");
 
             using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, uri))
             {
                 LOGGER.Debug("Consume smart response proposal async...");
 
-                request.Headers.Add("Authorization", "Bearer " + lorlerixSettings.apiToken);
+                request.Headers.Add("Authorization", "Bearer " + lorlerixSetting.apiToken);
                 request.Content = new StringContent(JsonConvert.SerializeObject(consumeSmartResponseProposalCommand), Encoding.UTF8, "application/json");
 
                 using (HttpResponseMessage response = await httpClient.SendAsync(request))

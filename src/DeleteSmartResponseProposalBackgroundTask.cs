@@ -9,18 +9,18 @@ namespace QuariNor
     /// </summary>
     public class DeleteSmartResponseProposalBackgroundTask
     {
-        private LorlerixSetting lorlerixSettings;
+        private LorlerixSetting lorlerixSetting;
         private HttpClient httpClient;
 
-        public DeleteSmartResponseProposalBackgroundTask(LorlerixSetting lorlerixSettings, HttpClient httpClient)
+        public DeleteSmartResponseProposalBackgroundTask(LorlerixSetting lorlerixSetting, HttpClient httpClient)
         {
-            this.lorlerixSettings = lorlerixSettings;
+            this.lorlerixSetting = lorlerixSetting;
             this.httpClient = httpClient;
         }
 
         public Task<HttpStatusCode> RunAsync(EmailMessage emailMessage)
         {
-            return new MarkMessageFinishedBackGroundTask(lorlerixSettings, httpClient).postAsync("deleteSmartResponseProposal", emailMessage);
+            return new MarkMessageFinishedBackGroundTask(lorlerixSetting, httpClient).postAsync("deleteSmartResponseProposal", emailMessage);
         }
     }
 }

@@ -17,12 +17,12 @@ namespace QuariNor
     {
         private static readonly ILog LOGGER = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private LorlerixSetting lorlerixSettings;
+        private LorlerixSetting lorlerixSetting;
         private HttpClient httpClient;
 
-        public FetchSmartResponseBackgroundTask(LorlerixSetting lorlerixSettings, HttpClient httpClient)
+        public FetchSmartResponseBackgroundTask(LorlerixSetting lorlerixSetting, HttpClient httpClient)
         {
-            this.lorlerixSettings = lorlerixSettings;
+            this.lorlerixSetting = lorlerixSetting;
             this.httpClient = httpClient;
         }
 
@@ -47,13 +47,13 @@ namespace QuariNor
         internal async Task<SmartResponseProposals> postAsync(string path, object command)
         {
             // Resolves against the "api/" base, e.g. to ".../api/smartResponseProposals".
-            Uri uri = new Uri(lorlerixSettings.topicModelBaseUri(), path);
+            Uri uri = new Uri(lorlerixSetting.topicModelBaseUri(), path);
 
             using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, uri))
             {
                 LOGGER.Info("Fetch smart responses async from " + path + "...");
 
-                request.Headers.Add("Authorization", "Bearer " + lorlerixSettings.apiToken);
+                request.Headers.Add("Authorization", "Bearer " + lorlerixSetting.apiToken);
                 request.Content = new StringContent(JsonConvert.SerializeObject(command), Encoding.UTF8, "application/json");
 
                 using (HttpResponseMessage response = await httpClient.SendAsync(request))

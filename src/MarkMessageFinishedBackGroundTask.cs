@@ -16,12 +16,12 @@ namespace QuariNor
     {
         private static readonly ILog LOGGER = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private LorlerixSetting lorlerixSettings;
+        private LorlerixSetting lorlerixSetting;
         private HttpClient httpClient;
 
-        public MarkMessageFinishedBackGroundTask(LorlerixSetting lorlerixSettings, HttpClient httpClient)
+        public MarkMessageFinishedBackGroundTask(LorlerixSetting lorlerixSetting, HttpClient httpClient)
         {
-            this.lorlerixSettings = lorlerixSettings;
+            this.lorlerixSetting = lorlerixSetting;
             this.httpClient = httpClient;
         }
 
@@ -35,13 +35,13 @@ namespace QuariNor
         /// </summary>
         internal async Task<HttpStatusCode> postAsync(string path, EmailMessage emailMessage)
         {
-            Uri uri = new Uri(lorlerixSettings.topicModelBaseUri(), path);
+            Uri uri = new Uri(lorlerixSetting.topicModelBaseUri(), path);
 
             using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, uri))
             {
                 LOGGER.Debug(path + " async...");
 
-                request.Headers.Add("Authorization", "Bearer " + lorlerixSettings.apiToken);
+                request.Headers.Add("Authorization", "Bearer " + lorlerixSetting.apiToken);
                 request.Content = new StringContent(JsonConvert.SerializeObject(emailMessage), Encoding.UTF8, "application/json");
 
                 using (HttpResponseMessage response = await httpClient.SendAsync(request))

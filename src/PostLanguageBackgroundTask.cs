@@ -8,18 +8,18 @@ namespace QuariNor
     /// </summary>
     public class PostLanguageBackgroundTask
     {
-        private LorlerixSetting lorlerixSettings;
+        private LorlerixSetting lorlerixSetting;
         private HttpClient httpClient;
 
-        public PostLanguageBackgroundTask(LorlerixSetting lorlerixSettings, HttpClient httpClient)
+        public PostLanguageBackgroundTask(LorlerixSetting lorlerixSetting, HttpClient httpClient)
         {
-            this.lorlerixSettings = lorlerixSettings;
+            this.lorlerixSetting = lorlerixSetting;
             this.httpClient = httpClient;
         }
 
         public Task<SmartResponseProposals> RunAsync(PostLanguageCommand postLanguageCommand)
         {
-            return new FetchSmartResponseBackgroundTask(lorlerixSettings, httpClient).postAsync("language", postLanguageCommand);
+            return new FetchSmartResponseBackgroundTask(lorlerixSetting, httpClient).postAsync("language", postLanguageCommand);
         }
     }
 }

@@ -18,13 +18,13 @@ namespace QuariNor
     {
         private static readonly ILog LOGGER = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private LorlerixSetting lorlerixSettings;
+        private LorlerixSetting lorlerixSetting;
         private HttpClient httpClient;
         private Store store;
 
-        public SyncCategoryTagsBackgroundTask(LorlerixSetting lorlerixSettings, HttpClient httpClient, Store store)
+        public SyncCategoryTagsBackgroundTask(LorlerixSetting lorlerixSetting, HttpClient httpClient, Store store)
         {
-            this.lorlerixSettings = lorlerixSettings;
+            this.lorlerixSetting = lorlerixSetting;
             this.httpClient = httpClient;
             this.store = store;
         }
@@ -35,13 +35,13 @@ namespace QuariNor
         public async Task RunAsync()
         {
             // Resolves against the "api/" base to ".../api/categoryTags".
-            Uri uri = new Uri(lorlerixSettings.topicModelBaseUri(), "categoryTags");
+            Uri uri = new Uri(lorlerixSetting.topicModelBaseUri(), "categoryTags");
 
             try
             {
                 using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, uri))
                 {
-                    request.Headers.Add("Authorization", "Bearer " + lorlerixSettings.apiToken);
+                    request.Headers.Add("Authorization", "Bearer " + lorlerixSetting.apiToken);
 
                     using (HttpResponseMessage response = await httpClient.SendAsync(request))
                     {

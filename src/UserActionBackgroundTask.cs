@@ -8,18 +8,18 @@ namespace QuariNor
     /// </summary>
     public class UserActionBackgroundTask
     {
-        private LorlerixSetting lorlerixSettings;
+        private LorlerixSetting lorlerixSetting;
         private HttpClient httpClient;
 
-        public UserActionBackgroundTask(LorlerixSetting lorlerixSettings, HttpClient httpClient)
+        public UserActionBackgroundTask(LorlerixSetting lorlerixSetting, HttpClient httpClient)
         {
-            this.lorlerixSettings = lorlerixSettings;
+            this.lorlerixSetting = lorlerixSetting;
             this.httpClient = httpClient;
         }
 
         public Task<SmartResponseProposals> RunAsync(UserActionCommand userActionCommand)
         {
-            return new FetchSmartResponseBackgroundTask(lorlerixSettings, httpClient).postAsync("userAction", userActionCommand);
+            return new FetchSmartResponseBackgroundTask(lorlerixSetting, httpClient).postAsync("userAction", userActionCommand);
         }
     }
 }
