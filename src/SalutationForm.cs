@@ -32,7 +32,7 @@ namespace QuariNor
             this.httpClient = httpClient;
             OutlookTheme outlookTheme = new OutlookTheme();
 
-            this.Text = translation.get(Translation.srSalutationLangauge);
+            this.Text = translation.get(Translation.srSalutationLanguage);
             this.BackColor = outlookTheme.backgroundColor;
             this.ClientSize = new Size(460, 250);
             this.FormBorderStyle = FormBorderStyle.FixedDialog;

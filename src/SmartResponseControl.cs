@@ -1276,7 +1276,7 @@ namespace QuariNor
                             }
 
                             ToolStripMenuItem salutationOption = new ToolStripMenuItem(
-                                translation.get(Translation.srSalutationLangauge), null, changeSalutation_Click);
+                                translation.get(Translation.srSalutationLanguage), null, changeSalutation_Click);
                             salutationOption.BackColor = outlookTheme.backgroundColor;
                             salutationOption.ForeColor = outlookTheme.textForeColor;
                             userActionRootItem.DropDownItems.Add(salutationOption);
@@ -1291,7 +1291,7 @@ namespace QuariNor
                             if (smartResponseProposals.updateSmartResponses != null)
                             {
                                 ToolStripMenuItem updateSmartResponsesOption =
-                                    new ToolStripMenuItem(translation.get(Translation.srUpdateSmartRespones), null,
+                                    new ToolStripMenuItem(translation.get(Translation.srUpdateSmartResponses), null,
                                         updateSmartResponses_Click);
                                 updateSmartResponsesOption.BackColor = outlookTheme.backgroundColor;
                                 updateSmartResponsesOption.ForeColor = outlookTheme.textForeColor;

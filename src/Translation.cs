@@ -21,8 +21,8 @@ namespace QuariNor
         public const string srNoSmartResponseAvailable = "srNoSmartResponseAvailable";
         public const string srOldMessage = "srOldMessage";
         public const string srSalutation = "srSalutation";
-        public const string srSalutationLangauge = "srSalutationLangauge";
-        public const string srUpdateSmartRespones = "srUpdateSmartRespones";
+        public const string srSalutationLanguage = "srSalutationLanguage";
+        public const string srUpdateSmartResponses = "srUpdateSmartResponses";
         public const string srUserActionWithoutAttachment = "srUserActionWithoutAttachment";
         public const string scAbsentAccountsLabel = "scAbsentAccountsLabel";
         public const string scAccountLabel = "scAccountLabel";
@@ -71,8 +71,8 @@ namespace QuariNor
             { srNoSmartResponseAvailable, "Kein Antwortvorschlag verfügbar." },
             { srOldMessage, "Die Antwort gehört zu einer anderen Nachricht." },
             { srSalutation, "Sehr geehrte Damen und Herren," },
-            { srSalutationLangauge, "Anrede und Sprache" },
-            { srUpdateSmartRespones, "Antwortvorschläge bearbeiten" },
+            { srSalutationLanguage, "Anrede und Sprache" },
+            { srUpdateSmartResponses, "Antwortvorschläge bearbeiten" },
             { srUserActionWithoutAttachment, "Die Aktion wurde ohne die Originalnachricht ausgeführt." },
             { scAbsentAccountsLabel, "Noch keine Postfächer verbunden." },
             { scAccountLabel, "Postfach:" },
@@ -122,8 +122,8 @@ namespace QuariNor
             { srNoSmartResponseAvailable, "No reply proposal available." },
             { srOldMessage, "The answer belongs to another message." },
             { srSalutation, "Dear Sir or Madam," },
-            { srSalutationLangauge, "Salutation and language" },
-            { srUpdateSmartRespones, "Edit reply proposals" },
+            { srSalutationLanguage, "Salutation and language" },
+            { srUpdateSmartResponses, "Edit reply proposals" },
             { srUserActionWithoutAttachment, "The action was run without the original message." },
             { scAbsentAccountsLabel, "No mailboxes connected yet." },
             { scAccountLabel, "Mailbox:" },
